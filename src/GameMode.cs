@@ -1,0 +1,12 @@
+namespace Core  
+{  
+    /// <summary>
+    /// Available play modes for a run.
+    /// </summary>
+    public enum GameMode  
+    {  
+        Single,  
+        Endless,  
+        Dark  
+    }  
+}  
