@@ -21,6 +21,7 @@ namespace Core
         private Action<string> log;
         private Store store;
         private List<Score> scores;
+        private static readonly object saveLock = new object();
 
         private Stats(string filePath, Action<string> logger = null)
         {
@@ -216,8 +217,8 @@ namespace Core
         }
 
         /// <summary>
-        /// Saving runs on a new thread each call, so overlapping saves can write the same file
-        /// concurrently.
+        /// Saving runs on a new thread each call; a save waits for the one before it, so two never
+        /// write the same file at once.
         /// </summary>
         public void SaveAllData()
         {
@@ -232,7 +233,7 @@ namespace Core
             the text is then encoded with a tree and saved as binary
             */
 
-            var thread = new ThreadStart(SaveAllDataThread);
+            var thread = new ThreadStart(() => { lock (saveLock) SaveAllDataThread(); });
             var saveThread = new Thread(thread);
             saveThread.Start();
         }

@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+namespace Core.Tests
+{
+    public class MazeTests
+    {
+        [Theory]
+        [InlineData(MazeType.RecursiveBacktracker)]
+        [InlineData(MazeType.Braid)]
+        [InlineData(MazeType.Prim)]
+        [InlineData(MazeType.HuntAndKill)]
+        public void GeneratedMazeIsConnectedWithOneStartAndFinishAndRepeatsForItsSeed(MazeType type)
+        {
+            var maze = new MazeGenerator().GenerateGrid(new Vector2(12, 9), type, 7);
+            var tiles = maze.Cast<ITile>().ToList();
+            Assert.Single(tiles, t => t.GetTileType() == TileType.Start);
+            Assert.Single(tiles, t => t.GetTileType() == TileType.Finish);
+
+            var start = tiles.Single(t => t.GetTileType() == TileType.Start).GetLocation();
+            var reached = new HashSet<(int, int)> { (start.X, start.Y) };
+            var queue = new Queue<Vector2>(new[] { start });
+            while (queue.Count > 0)
+            {
+                var location = queue.Dequeue();
+                var directions = maze[location.X, location.Y].GetDirections();
+                foreach (var (direction, x, y) in new[] { (Direction.Left, -1, 0), (Direction.Right, 1, 0), (Direction.Up, 0, -1), (Direction.Down, 0, 1) })
+                    if ((directions & direction) != 0 && reached.Add((location.X + x, location.Y + y)))
+                        queue.Enqueue(new Vector2(location.X + x, location.Y + y));
+            }
+            Assert.Equal(12 * 9, reached.Count);
+
+            var again = new MazeGenerator().GenerateGrid(new Vector2(12, 9), type, 7);
+            Assert.Equal(tiles.Select(t => (t.GetDirections(), t.GetTileType())), again.Cast<ITile>().Select(t => (t.GetDirections(), t.GetTileType())));
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using System.Linq;
+using Core;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Core.Tests
+{
+    /// <summary>
+    /// The one Game of the test process, initialized once as a front end does. Every level is the
+    /// 10x8 maze of seed 42 (start 0:2, finish 9:5, chest 4:4, coins 1:1, 3:3 and 6:2), each test
+    /// playing its own level id, since progress stays for the whole process.
+    /// </summary>
+    static class TestGame
+    {
+        public const string Record = ";42;0;0;10;8;0;2;9;5;4;4;1:1-3:3-6:2";
+        public const string UpgradeData = "f;3;0\nh;5;1\nf;3;2\nf;1000;3\nf;3;4";
+        /// <summary>Shortest routes of the seed-42 maze from start to finish, and through the chest.</summary>
+        public const string Shortest = "RDLDRDLDRRRDRRUUUURDRUURURDDLDDR";
+        public const string ShortestWithChest = "RDLDRDLDRRRDRRUUUULDURRDRUURURDDLDDR";
+        public static readonly string SavePath = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid() + ".bin");
+        public static readonly Game Game = Game.GetInstance();
+
+        static TestGame()
+        {
+            var levelData = string.Join("\n", Enumerable.Range(0, 20).Select(id => id + Record));
+            Game.RegisterLogger(message => { });
+            Game.Initialize(SavePath, levelData, UpgradeData);
+        }
+
+        public static void Play(int levelId, GameMode mode = GameMode.Single)
+        {
+            Game.SetGameMode(mode);
+            Game.LoadLevel(levelId);
+            Game.Start();
+        }
+
+        /// <summary>Draws a route such as "RDL" tile by tile from the last marked tile.</summary>
+        public static void Draw(string route)
+        {
+            foreach (var step in route)
+                Game.FlagNeighbour(step == 'L' ? Direction.Left : step == 'R' ? Direction.Right : step == 'U' ? Direction.Up : Direction.Down, TileFlag.Marked);
+        }
+
+        /// <summary>Walks the figure in small steps until the run ends.</summary>
+        public static void Walk(double step = 0.05)
+        {
+            for (var i = 0; Game.Running && i < 100000; i++)
+                Game.MoveToNextWaypoint(step);
+        }
+
+        public static bool On(Vector2d location, Vector2 tile) => location.X == tile.X && location.Y == tile.Y;
+    }
+}
