@@ -302,7 +302,7 @@ namespace Core {
         /// </summary>
         private void Generate(Vector2 size, MazeType type, int seed = 0) {
             grid.RegisterNeighbourFlaggedCallback(AddWaypoint);
-            grid.Generate(size, type, seed);
+            grid.Generate(size, type, seed, false);
             var coinLocations = new List<Vector2>(currentLevel.GetCoinLocations(1));
             var objectLocations = new List<Vector2>(currentLevel.GetObjectLocations());
             grid.SpawnTreasuresAndObjects(coinLocations, objectLocations);
@@ -402,10 +402,11 @@ namespace Core {
         private void ReachedFinish() {
             player.SetDirection(Direction.Right);
             running = false;
-            // In endless mode the flag is cleared so the next continued maze can be finished
-            // again.
+            // In endless mode the flag and the finishing speed-up are cleared so the next continued
+            // maze can be finished again at the run's own speed.
             if (mode == GameMode.Endless) {
                 markedFinish = false;
+                player.MovementSpeed /= 10;
             }
         }
 

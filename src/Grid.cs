@@ -268,8 +268,8 @@ namespace Core
         }
 
         /// <summary>
-        /// Collecting reports the treasure, then turns its tile into Floor so it cannot be
-        /// collected twice. The chest field still refers to that tile afterwards.
+        /// Collecting reports the treasure, then turns its tile into Floor and drops the chest field,
+        /// so it cannot be collected twice.
         /// </summary>
         void CheckForTreasure(Vector2d location)
         {
@@ -279,6 +279,7 @@ namespace Core
                 if (chest != null && SameLocation(location, chest.Location, tolerance))
                 {
                     tile = chest;
+                    chest = null;
                     collectedTreasure(tile.Location, TreasureType.Chest);
                 }
                 else

@@ -51,9 +51,9 @@ namespace Core
 
 
             Tile finish = tiles.FirstOrDefault(t => t.Type == TileType.Finish);
-            ret.AddRange(CalcPath(current, finish));
+            ret.InsertRange(0, CalcPath(current, finish));
 
-            // Both segments were collected backwards with the later segment appended last, so one
+            // Both segments were collected backwards, the later segment put in front, so one
             // reversal gives start-to-finish order across the whole route.
             ret.Reverse();
             return ret;

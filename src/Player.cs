@@ -85,8 +85,9 @@ namespace Core
         }  
   
         /// <summary>
-        /// Moves gameTime * movementSpeed along the unit vector to the target. If the player
-        /// already stands on the target, length is 0 and the division gives NaN coordinates.
+        /// Moves gameTime * movementSpeed along the unit vector to the target, stopping on the target
+        /// rather than passing it. If the player already stands on the target, length is 0 and the
+        /// division gives NaN coordinates.
         /// </summary>
         public void MoveTowards(Vector2 target, double gameTime)  
         {  
@@ -96,8 +97,9 @@ namespace Core
             double normalizedX = vector.X / length;  
             double normalizedY = vector.Y / length;  
   
-            this.Location.X += normalizedX * gameTime * this.movementSpeed;  
-            this.Location.Y += normalizedY * gameTime * this.movementSpeed;  
+            double step = Math.Min(gameTime * this.movementSpeed, length);  
+            this.Location.X += normalizedX * step;  
+            this.Location.Y += normalizedY * step;  
         }  
   
         public void MoveTowards(Vector2d target, double gameTime)  
