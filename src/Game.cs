@@ -168,8 +168,8 @@ namespace Core {
             var path = new List<Vector2>(action.Path);
             foreach (var pathStep in path.GetRange(0, Math.Min(5, path.Count)))
                 grid.MarkSolvedTile(pathStep);
-            // Assumes a score exists, so hints only work in single mode after Start.
-            score.UsedUpgrade();
+            if (score != null)
+                score.UsedUpgrade();
         }
 
         internal void TogglePause() {
@@ -427,8 +427,8 @@ namespace Core {
         }
 
         private void MarkedTreasure(Vector2 location, TreasureType type) {
-            // Assumes a score exists; a treasure marked outside single mode throws here.
-            score.FoundTreasure(location);
+            if (score != null)
+                score.FoundTreasure(location);
         }
 
         private void CollectedTreasure(Vector2 location, TreasureType type) {

@@ -53,12 +53,12 @@ namespace Core
 
         public bool FoundBestPath
         {
-            get { return GetFoundPathPercentage() >= 0.95; }
+            get { return 1 / GetFoundPathPercentage() >= 0.95; }
         }
 
         public bool FoundAdequatPath
         {
-            get { return GetFoundPathPercentage() >= 0.6; }
+            get { return 1 / GetFoundPathPercentage() >= 0.6; }
         }
 
         public double ElapsedTime
@@ -226,9 +226,9 @@ namespace Core
             Log("shortest Path: " + shortestPathWaypointCount + " found Path: " + FoundPathWaypointCount);
             double w = FoundPathWaypointCount;
             // Ratio of found to shortest route length, e.g. 12 found over 10 shortest gives 1.2.
-            // FoundBestPath needs at least 0.95 and FoundAdequatPath at least 0.6. A zero shortest
-            // count gives infinity or NaN rather than an exception, because this is double
-            // division.
+            // FoundBestPath needs the shortest over the found (its inverse) to be at least 0.95 and
+            // FoundAdequatPath at least 0.6. A zero shortest count gives infinity or NaN rather
+            // than an exception, because this is double division.
             w = w/shortestPathWaypointCount;
             return w;
         }

@@ -20,6 +20,8 @@ namespace Core.Tests
         /// <summary>Shortest routes of the seed-42 maze from start to finish, and through the chest.</summary>
         public const string Shortest = "RDLDRDLDRRRDRRUUUURDRUURURDDLDDR";
         public const string ShortestWithChest = "RDLDRDLDRRRDRRUUUULDURRDRUURURDDLDDR";
+        /// <summary>A route over the coins at 1:1 and 3:3 and the chest, leaving the coin at 6:2.</summary>
+        public const string TwoCoinsAndChest = "UURDULDDRDLDRDLDRRRDRRUUUULDLUDRURRDRUURURDDLDDR";
         public static readonly string SavePath = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid() + ".bin");
         public static readonly Game Game = Game.GetInstance();
 
@@ -50,6 +52,9 @@ namespace Core.Tests
             for (var i = 0; Game.Running && i < 100000; i++)
                 Game.MoveToNextWaypoint(step);
         }
+
+        public static string[] Treasures(TileType type) =>
+            Game.GetTiles().Where(t => t.GetTileType() == type).Select(t => t.GetLocation().ToString()).ToArray();
 
         public static bool On(Vector2d location, Vector2 tile) => location.X == tile.X && location.Y == tile.Y;
     }
