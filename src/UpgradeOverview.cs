@@ -30,11 +30,12 @@ namespace Core
         }
 
         /// <summary>
-        /// Throws if no logger was registered, and on a null message.
+        /// Does nothing until a logger is registered; a null message is logged as a placeholder.
         /// </summary>
         private void Log(object message)
         {
-            log(message.ToString());
+            if (log != null)
+                log(message != null ? message.ToString() : "message is null");
         }
 
         /// <summary>
@@ -69,7 +70,7 @@ namespace Core
             position++;
             var price = int.Parse(values[position++]);
             var id = int.Parse(values[position]);
-            upgradeToAdd.SetData(price, id);
+            upgradeToAdd.SetData(id, price);
             upgrades.Add(upgradeToAdd);
         }
 
@@ -98,13 +99,12 @@ namespace Core
         }
 
         /// <summary>
-        /// Returns true for any upgrade with that id, whether or not it is unlocked. Both Log calls
-        /// need a registered logger, and the second throws when no upgrade matches.
+        /// Returns true only for an unlocked (bought) upgrade with that id; otherwise upgrade is null.
         /// </summary>
         public bool GetUnlockedUpgrade(out IUpgrade upgrade, int id)
         {
             Log(upgrades.Count);
-            upgrade = upgrades.FirstOrDefault(u => u.Id == id);
+            upgrade = upgrades.FirstOrDefault(u => u.Id == id && u.Unlocked);
             Log(upgrade);
             return upgrade != null;
         }

@@ -1,4 +1,6 @@
+using BinaryCoder;
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -10,25 +12,40 @@ namespace Core.Tests
 {
     public class SaveTests
     {
+        static readonly object saveLock = typeof(Stats).GetField("saveLock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
         /// <summary>
-        /// A Stats of its own that loads the save file, waiting under the save lock until the
-        /// file holds what the test looks for.
+        /// Waits until the save file holds a line that starts with the given text; saving runs on
+        /// its own thread.
         /// </summary>
-        internal static Stats LoadSaveFile(Func<Stats, bool> holds)
+        internal static void WaitForSave(string line)
         {
-            var saveLock = typeof(Stats).GetField("saveLock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             var watch = Stopwatch.StartNew();
-            while (true)
+            while (watch.ElapsedMilliseconds < 5000)
             {
                 lock (saveLock)
                 {
-                    var stats = (Stats)Activator.CreateInstance(typeof(Stats), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { TestGame.SavePath, null }, null);
-                    stats.RegisterLogger(message => { });
-                    stats.LoadAllData();
-                    if (holds(stats) || watch.ElapsedMilliseconds > 5000)
-                        return stats;
+                    if (File.Exists(TestGame.SavePath))
+                    {
+                        var saved = BinaryFileHandle.LoadFromBinary(TestGame.SavePath);
+                        var text = new Tree { Root = (Node)saved[1] }.Decode((BitArray)saved[0]);
+                        if (text.Split('\n').Any(l => l.StartsWith(line)))
+                            return;
+                    }
                 }
                 Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>A Stats of its own, not the one that saved, loads the save file.</summary>
+        internal static Stats LoadSaveFile()
+        {
+            lock (saveLock)
+            {
+                var stats = (Stats)Activator.CreateInstance(typeof(Stats), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { TestGame.SavePath, null }, null);
+                stats.RegisterLogger(message => { });
+                stats.LoadAllData();
+                return stats;
             }
         }
 
@@ -51,7 +68,8 @@ namespace Core.Tests
             var score = TestGame.Game.GetCurrentScore();
             Assert.True(score.GetTotalScore() > 0);
 
-            var loaded = LoadSaveFile(stats => stats.GetScores().Any(s => s.LevelId == 2)).GetScores().Single(s => s.LevelId == 2);
+            WaitForSave("s2;");
+            var loaded = LoadSaveFile().GetScores().Single(s => s.LevelId == 2);
             Assert.Equal(score.GetTotalScore(), loaded.GetTotalScore());
             Assert.Equal(score.FoundChest, loaded.FoundChest);
             Assert.Equal(score.TimeNeeded, loaded.TimeNeeded);

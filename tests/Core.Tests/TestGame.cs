@@ -22,6 +22,7 @@ namespace Core.Tests
         public const string ShortestWithChest = "RDLDRDLDRRRDRRUUUULDURRDRUURURDDLDDR";
         /// <summary>A route over the coins at 1:1 and 3:3 and the chest, leaving the coin at 6:2.</summary>
         public const string TwoCoinsAndChest = "UURDULDDRDLDRDLDRRRDRRUUUULDLUDRURRDRUURURDDLDDR";
+        public const string AllCoinsAndChest = "UURDULDDRDLDRDLDRRRDRRUUUULDLUDRURRDRUULRRURDDLDDR";
         public static readonly string SavePath = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid() + ".bin");
         public static readonly Game Game = Game.GetInstance();
 
@@ -44,6 +45,14 @@ namespace Core.Tests
         {
             foreach (var step in route)
                 Game.FlagNeighbour(step == 'L' ? Direction.Left : step == 'R' ? Direction.Right : step == 'U' ? Direction.Up : Direction.Down, TileFlag.Marked);
+        }
+
+        /// <summary>Earns the three coins of a level not played before.</summary>
+        public static void EarnCoins(int levelId)
+        {
+            Play(levelId);
+            Draw(AllCoinsAndChest + "R");
+            Walk();
         }
 
         /// <summary>Walks the figure in small steps until the run ends.</summary>
