@@ -19,16 +19,50 @@ namespace Core {
 
         public void SetStart(Vector2 location) {
             var level = levels[currentLevel];
-
+            levels[currentLevel] = SetLocation(level, 6, location);
         }
 
         public void SetFinish(Vector2 location) {
             var level = levels[currentLevel];
+            levels[currentLevel] = SetLocation(level, 8, location);
         }
 
+        /// <summary>
+        /// Records the opened passage in the field after the coins, as x:y:directions entries
+        /// joined by '-'; a second call for the same tile adds its bits to that entry.
+        /// </summary>
         public void AddDirectionToTile(Vector2 location, Direction directions) {
             var level = levels[currentLevel];
+            var fields = new List<string>(level.Split(';'));
+            if (fields.Count < 14)
+                fields.Add("");
+            var passages = new List<string>(fields[13].Split(new[] {'-'}, StringSplitOptions.RemoveEmptyEntries));
+            int index = passages.FindIndex(p => p.StartsWith(location + ":"));
+            if (index < 0) {
+                index = passages.Count;
+                passages.Add("");
+            } else
+                directions |= (Direction)int.Parse(passages[index].Split(':')[2]);
+            passages[index] = location + ":" + (int)directions;
+            fields[13] = string.Join("-", passages);
+            levels[currentLevel] = string.Join(";", fields);
+        }
 
+        /// <summary>
+        /// The level records joined by '\n', as Game.Initialize takes them.
+        /// </summary>
+        public string GetLevelDataAsString() {
+            return string.Join("\n", levels);
+        }
+
+        /// <summary>
+        /// Writes the location into the record's x field at index and its y field after it.
+        /// </summary>
+        private static string SetLocation(string level, int index, Vector2 location) {
+            string[] splitted = level.Split(';');
+            splitted[index] = location.X.ToString();
+            splitted[index + 1] = location.Y.ToString();
+            return string.Join(";", splitted);
         }
 
         /// <summary>
@@ -68,7 +102,7 @@ namespace Core {
                 x = int.Parse(splitted[index++]);
                 y = int.Parse(splitted[index++]);
                 level.LocationChest = new Vector2(x, y);
-                // The coin field is the last one read; anything after it is ignored. Example
+                // The coin field is the last one read here; the passages after it are not. Example
                 // "2:3-5:1" yields coin 0 at (2,3) and coin 1 at (5,1).
                 string[] coinLocations = splitted[index].Split('-');
                 for (int id = 0; id < coinLocations.Length; id++) {

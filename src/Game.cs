@@ -297,12 +297,14 @@ namespace Core {
         }
 
         /// <summary>
-        /// Coin locations come from the current level, so currentLevel must be set before this
-        /// runs.
+        /// Coin locations and opened passages come from the current level, so currentLevel must be
+        /// set before this runs.
         /// </summary>
         private void Generate(Vector2 size, MazeType type, int seed = 0) {
             grid.RegisterNeighbourFlaggedCallback(AddWaypoint);
             grid.Generate(size, type, seed, false);
+            foreach (var passage in currentLevel.Passages)
+                grid.OpenPassages(passage.Key, passage.Value);
             var coinLocations = new List<Vector2>(currentLevel.GetCoinLocations(1));
             var objectLocations = new List<Vector2>(currentLevel.GetObjectLocations());
             grid.SpawnTreasuresAndObjects(coinLocations, objectLocations);

@@ -465,6 +465,28 @@ namespace Core
         }
 
 
+        /// <summary>
+        /// Opens the given sides of a tile as MazeGenerator carves: a neighbour inside the grid gains
+        /// the opposite side, and both Neighbours slots are linked. The slots follow the Direction
+        /// bits (Left 0, Right 1, Up 2, Down 3), so the opposite of slot i is slot i ^ 1.
+        /// </summary>
+        public void OpenPassages(Vector2 location, Direction directions)
+        {
+            var tile = GetTile(location);
+            tile.Directions |= (int) directions;
+            for (var slot = 0; slot < 4; slot++)
+            {
+                var direction = (Direction) (1 << slot);
+                var neighbour = new Vector2(location.X + DirectionX[direction], location.Y + DirectionY[direction]);
+                if ((directions & direction) == 0 || IsOutOfBounds(neighbour))
+                    continue;
+                var other = GetTile(neighbour);
+                other.Directions |= 1 << (slot ^ 1);
+                tile.Neighbours[slot] = other;
+                other.Neighbours[slot ^ 1] = tile;
+            }
+        }
+
         public void MarkSolvedTile(Vector2 location)
         {
             var tile = GetTile(location);

@@ -19,9 +19,14 @@ namespace Core
         public Level()
         {
             Coins = new List<Coin>();
+            Passages = new Dictionary<Vector2, Direction>();
         }
 
         public List<Coin> Coins { get; private set; }
+        /// <summary>
+        ///     Sides opened in the editor on top of the generated maze, by tile
+        /// </summary>
+        public Dictionary<Vector2, Direction> Passages { get; private set; }
         public bool FoundChest { get; private set; }
 
         public int Id { get; set; }

@@ -74,7 +74,8 @@ namespace Core
         /// Expected format:
         /// id;seed;type;unlocked;sizeX;sizeY;startX;startY;finishX;finishY;chestX;chestY;coins.
         /// Coins are written as x:y pairs joined by '-', for example "1:2-3:4". A short or
-        /// non-numeric line throws. A coin's Id is its position in that list.
+        /// non-numeric line throws. A coin's Id is its position in that list. An optional field
+        /// after the coins holds the passages the editor opened, x:y:directions joined by '-'.
         /// </summary>
         private void AddLevelFromString(string line)
         {
@@ -120,6 +121,12 @@ namespace Core
                     Location = new Vector2(x, y)
                 });
             }
+            if (strs.Length > ++index)
+                foreach (var passage in strs[index].Split(new[] {'-'}, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    var parts = passage.Split(':');
+                    level.Passages.Add(new Vector2(int.Parse(parts[0]), int.Parse(parts[1])), (Direction)int.Parse(parts[2]));
+                }
             AddLevel(level);
         }
 

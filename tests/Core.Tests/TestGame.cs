@@ -11,7 +11,8 @@ namespace Core.Tests
     /// <summary>
     /// The one Game of the test process, initialized once as a front end does. Every level is the
     /// 10x8 maze of seed 42 (start 0:2, finish 9:5, chest 4:4, coins 1:1, 3:3 and 6:2), each test
-    /// playing its own level id, since progress stays for the whole process.
+    /// playing its own level id, since progress stays for the whole process. Level 19 comes as the
+    /// Editor left it: start 0:1, finish 9:0, and the wall between 0:1 and 1:1 opened.
     /// </summary>
     static class TestGame
     {
@@ -28,9 +29,14 @@ namespace Core.Tests
 
         static TestGame()
         {
-            var levelData = string.Join("\n", Enumerable.Range(0, 20).Select(id => id + Record));
+            var editor = new Editor();
+            editor.LoadLevelDataFromString(string.Join("\n", Enumerable.Range(0, 20).Select(id => id + Record)));
+            editor.LoadLevel(19);
+            editor.SetStart(new Vector2(0, 1));
+            editor.SetFinish(new Vector2(9, 0));
+            editor.AddDirectionToTile(new Vector2(0, 1), Direction.Right);
             Game.RegisterLogger(message => { });
-            Game.Initialize(SavePath, levelData, UpgradeData);
+            Game.Initialize(SavePath, editor.GetLevelDataAsString(), UpgradeData);
         }
 
         public static void Play(int levelId, GameMode mode = GameMode.Single)
