@@ -112,13 +112,14 @@ namespace Core {
                     var pathChest = new List<Vector2>(solver.Solve(grid.GetTiles(), true));
                     pathLengthWithChest = pathChest.Count;
                 }
-                // Only single mode keeps a score; in other modes the score may be null or carry
+                // Only single mode keeps a score; other modes run without one, so no score carries
                 // over from an earlier level.
                 if (mode == GameMode.Single) {
                     score = new Score(currentLevel.Id);
                     score.RegisterLogger(Log);
                     score.Start(pathLength, pathLengthWithChest);
-                }
+                } else
+                    score = null;
                 running = true;
                 notStarted = false;
                 markedFinish = false;

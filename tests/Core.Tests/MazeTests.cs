@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Core.Tests
@@ -33,6 +35,25 @@ namespace Core.Tests
 
             var again = new MazeGenerator().GenerateGrid(new Vector2(12, 9), type, 7);
             Assert.Equal(tiles.Select(t => (t.GetDirections(), t.GetTileType())), again.Cast<ITile>().Select(t => (t.GetDirections(), t.GetTileType())));
+        }
+
+        [Fact]
+        public void GameGenerateGivesTheSameMazeForTheSameSeedToPlayWithoutTreasures()
+        {
+            var game = TestGame.Game;
+            game.SetGameMode(GameMode.Single);
+            game.Generate(1234, MazeType.HuntAndKill);
+            var first = game.GetTiles().Select(t => (t.GetDirections(), t.GetTileType())).ToList();
+            game.Generate(1234, MazeType.HuntAndKill);
+            Assert.Equal(first, game.GetTiles().Select(t => (t.GetDirections(), t.GetTileType())));
+            Assert.Equal(1234, game.GetSeed());
+            Assert.DoesNotContain(game.GetTiles(), t => t.GetTileType() == TileType.Coin || t.GetTileType() == TileType.Chest);
+
+            game.Start();
+            game.Solve();
+            Assert.True(Task.Run(game.MoveToFinish).Wait(TimeSpan.FromSeconds(10)));
+            Assert.False(game.Failed);
+            Assert.Equal(TileType.Finish, game.GetPlayerTile().GetTileType());
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Core.Tests
         /// Waits until the save file holds a line that starts with the given text; saving runs on
         /// its own thread.
         /// </summary>
-        internal static void WaitForSave(string line)
+        internal static bool WaitForSave(string line)
         {
             var watch = Stopwatch.StartNew();
             while (watch.ElapsedMilliseconds < 5000)
@@ -30,11 +30,12 @@ namespace Core.Tests
                         var saved = BinaryFileHandle.LoadFromBinary(TestGame.SavePath);
                         var text = new Tree { Root = (Node)saved[1] }.Decode((BitArray)saved[0]);
                         if (text.Split('\n').Any(l => l.StartsWith(line)))
-                            return;
+                            return true;
                     }
                 }
                 Thread.Sleep(20);
             }
+            return false;
         }
 
         /// <summary>A Stats of its own, not the one that saved, loads the save file.</summary>
@@ -56,7 +57,8 @@ namespace Core.Tests
             for (var i = 0; !File.Exists(TestGame.SavePath) && i < 250; i++)
                 Thread.Sleep(20);
             Assert.True(File.Exists(TestGame.SavePath));
-            Assert.Equal(20, game.GetAllLevels().Count());
+            Assert.True(game.GetAllLevels().Single(l => l.GetId() == 0).Unlocked());
+            Assert.False(game.GetAllLevels().Single(l => l.GetId() == 5).Unlocked());
         }
 
         [Fact]
@@ -68,7 +70,8 @@ namespace Core.Tests
             var score = TestGame.Game.GetCurrentScore();
             Assert.True(score.GetTotalScore() > 0);
 
-            WaitForSave("s2;");
+            Assert.True(WaitForSave("t2;;1"));
+            Assert.True(WaitForSave("s2;"));
             var loaded = LoadSaveFile().GetScores().Single(s => s.LevelId == 2);
             Assert.Equal(score.GetTotalScore(), loaded.GetTotalScore());
             Assert.Equal(score.FoundChest, loaded.FoundChest);

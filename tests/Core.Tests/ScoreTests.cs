@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Xunit;
 
 namespace Core.Tests
@@ -66,8 +65,9 @@ namespace Core.Tests
         [Fact]
         public void ADarkRunOverACoinReachesTheFinishAndKeepsNoScore()
         {
-            // no score as yet, as in a process's first run
-            typeof(Game).GetField("score", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, null);
+            TestGame.Play(4);
+            TestGame.Draw("RDLD" + "R");
+            TestGame.Walk();
             var scores = game.GetScores().Count();
             TestGame.Play(10, GameMode.Dark);
             TestGame.Draw(TestGame.TwoCoinsAndChest + "R");
@@ -79,6 +79,7 @@ namespace Core.Tests
             Assert.Null(game.GetCurrentScore());
             Assert.Equal(scores, game.GetScores().Count());
             Assert.Equal(0, game.FoundCoinsInLevel(10));
+            Assert.False(game.GetAllLevels().Single(l => l.GetId() == 5).Unlocked());
         }
 
         [Fact]

@@ -83,7 +83,7 @@ namespace Core.Tests
         {
             TestGame.EarnCoins(18);
             game.UnlockUpgrade(4);
-            SaveTests.WaitForSave("u4;1");
+            Assert.True(SaveTests.WaitForSave("u4;1"));
             UpgradeOverview.GetInstance().LoadDataFromString(TestGame.UpgradeData);
             var coins = game.GetCoins();
 
