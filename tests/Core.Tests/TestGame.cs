@@ -18,8 +18,7 @@ namespace Core.Tests
     {
         public const string Record = ";42;0;0;10;8;0;2;9;5;4;4;1:1-3:3-6:2";
         public const string UpgradeData = "f;3;0\nh;5;1\nf;3;2\nf;1000;3\nf;3;4";
-        /// <summary>Shortest routes of the seed-42 maze from start to finish, and through the chest.</summary>
-        public const string Shortest = "RDLDRDLDRRRDRRUUUURDRUURURDDLDDR";
+        /// <summary>The shortest route of the seed-42 maze from start through the chest to the finish.</summary>
         public const string ShortestWithChest = "RDLDRDLDRRRDRRUUUULDURRDRUURURDDLDDR";
         /// <summary>A route over the coins at 1:1 and 3:3 and the chest, leaving the coin at 6:2.</summary>
         public const string TwoCoinsAndChest = "UURDULDDRDLDRDLDRRRDRRUUUULDLUDRURRDRUURURDDLDDR";
