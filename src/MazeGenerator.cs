@@ -228,9 +228,10 @@ namespace Core
         }
 
         /// <summary>
-        /// Retries until start and finish are at least 75% of the longest span apart. For a 10x10
-        /// grid that is 0.75*14.14, about 10.6. startPosition is never changed, so start always
-        /// stays on the left edge and finish on the right.
+        /// Retries until start and finish are at least 75% of the longest span apart, the diagonal
+        /// between the outermost tiles. For a 10x10 grid that is 0.75*12.73, about 9.5.
+        /// startPosition is never changed, so start always stays on the left edge and finish on the
+        /// right.
         /// </summary>
         private void SetStartAndFinish(Vector2 startLocation = null)
         {
@@ -240,15 +241,15 @@ namespace Core
             var end1X = 0;
             var end1Y = 0;
 
-            var maxDistance = Vector2.Distance(new Vector2(0, 0), new Vector2(width, height));
+            var maxDistance = Vector2.Distance(new Vector2(0, 0), new Vector2(width - 1, height - 1));
 
             if (startLocation != null)
             {
                 x = startLocation.X;
                 y = startLocation.Y;
-                // With a fixed start, the target shrinks to the diagonal from its column, so
-                // far-right starts still leave a reachable target.
-                maxDistance = Vector2.Distance(new Vector2(x, 0), new Vector2(width, height));
+                // With a fixed start, the target shrinks to the span from it to the farthest
+                // corner on the right edge, so a start in any row still leaves a reachable target.
+                maxDistance = Vector2.Distance(new Vector2(x, y), new Vector2(width - 1, y < height / 2 ? height - 1 : 0));
             }
 
             double distance = 0;

@@ -38,6 +38,22 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void StartAndFinishAreSetOnASmallMazeAndOnAMazeContinuedFromAMiddleRow()
+        {
+            Assert.True(Task.Run(() => new MazeGenerator().GenerateGrid(new Vector2(3, 3), MazeType.Prim, 7)).Wait(TimeSpan.FromSeconds(10)));
+
+            var last = new MazeGenerator().GenerateGrid(new Vector2(10, 10), MazeType.Prim, 7, false);
+            foreach (var tile in last)
+                if (tile.Type == TileType.Finish)
+                    tile.Type = TileType.Floor;
+            last[9, 5].Type = TileType.Finish;
+            var next = Task.Run(() => new MazeGenerator().GenerateGrid(new Vector2(10, 10), MazeType.Prim, 8, last));
+            Assert.True(next.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(TileType.Start, next.Result[0, 5].Type);
+            Assert.Single(next.Result.Cast<Tile>(), t => t.Type == TileType.Finish && t.Location.X == 9);
+        }
+
+        [Fact]
         public void GameGenerateGivesTheSameMazeForTheSameSeedToPlayWithoutTreasures()
         {
             var game = TestGame.Game;
