@@ -104,11 +104,9 @@ namespace Core {
                 level.LocationChest = new Vector2(x, y);
                 // The coin field is the last one read here; the passages after it are not. Example
                 // "2:3-5:1" yields coin 0 at (2,3) and coin 1 at (5,1).
-                string[] coinLocations = splitted[index].Split('-');
+                string[] coinLocations = splitted[index].Split(new[] {'-'}, StringSplitOptions.RemoveEmptyEntries);
                 for (int id = 0; id < coinLocations.Length; id++) {
                     string location = coinLocations[id];
-                    // An empty coin field still yields one entry, and parsing it throws, so a
-                    // level needs at least one coin here.
                     string[] xy = location.Split(':');
                     x = int.Parse(xy[0]);
                     y = int.Parse(xy[1]);

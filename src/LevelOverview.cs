@@ -76,6 +76,7 @@ namespace Core
         /// Coins are written as x:y pairs joined by '-', for example "1:2-3:4". A short or
         /// non-numeric line throws. A coin's Id is its position in that list. An optional field
         /// after the coins holds the passages the editor opened, x:y:directions joined by '-'.
+        /// An empty coin field is a level without coins.
         /// </summary>
         private void AddLevelFromString(string line)
         {
@@ -109,7 +110,7 @@ namespace Core
             y = int.Parse(strs[index++]);
             level.LocationChest = new Vector2(x, y);
 
-            var coinStrs = strs[index].Split('-');
+            var coinStrs = strs[index].Split(new[] {'-'}, StringSplitOptions.RemoveEmptyEntries);
             for (var id = 0; id < coinStrs.Length; id++)
             {
                 var parts = coinStrs[id].Split(':');

@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 namespace Core.Tests
@@ -35,6 +36,18 @@ namespace Core.Tests
             var level = (Level)editor.LoadLevel(1);
             Assert.Equal("0:4 9:1", level.LocationStart + " " + level.LocationFinish);
             Assert.Equal("0" + TestGame.Record + "\n1;42;0;0;10;8;0;4;9;1;4;4;1:1-3:3-6:2;2:3:9-5:5:4", editor.GetLevelDataAsString());
+        }
+
+        [Fact]
+        public void ALevelWithoutCoinsLoadsInTheEditorAndTheLevelList()
+        {
+            var editor = new Editor();
+            editor.LoadLevelDataFromString("0;42;0;1;10;8;0;2;9;5;4;4;");
+            Assert.Empty(((Level)editor.LoadLevel(0)).Coins);
+
+            var levels = (LevelOverview)Activator.CreateInstance(typeof(LevelOverview), true);
+            levels.LoadDataFromString(editor.GetLevelDataAsString());
+            Assert.Empty(levels.GetLevel(0).Coins);
         }
     }
 }
