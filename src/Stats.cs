@@ -287,7 +287,7 @@ namespace Core
         /// <summary>
         /// Only a non-failed score that is the first for its level or beats its best replaces that
         /// level's entries and credits its coins. Sorting, saving and unlocking the next level
-        /// happen either way.
+        /// happen either way. The list changes under the save lock, so no save reads it meanwhile.
         /// </summary>
         public void AddScore(Score score)
         {
@@ -301,9 +301,12 @@ namespace Core
                      scores.Where(s => s.LevelId == score.LevelId).Max(s2 => s2.TotalScore))
                     )
                 {
-                    scores.RemoveAll(s => s.LevelId == score.LevelId); // remove scores that belong to the level
+                    lock (saveLock)
+                    {
+                        scores.RemoveAll(s => s.LevelId == score.LevelId); // remove scores that belong to the level
 
-                    scores.Add(score); // add score
+                        scores.Add(score); // add score
+                    }
 
                     Level level = levelOverview.GetLevel(score.LevelId);
                     // update store
