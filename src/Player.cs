@@ -238,9 +238,7 @@ namespace Core
             this.WalkedPath = new List<Vector2>();  
             this.TargetLocation = null;  
             this.Path = new List<Vector2>();  
-            // Waypoint starts at -1 here, unlike 0 in the constructor; MoveTowardsNextWaypoint
-            // would index Path[-1] unless Waypoint is set again first.
-            this.Waypoint = -1;  
+            this.Waypoint = 0;  
             this.IsDead = false;  
         }  
     }  

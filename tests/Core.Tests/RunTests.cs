@@ -47,6 +47,19 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void AResetFigureWalksANewRouteAsAFreshOneDoes()
+        {
+            var player = new Player { Location = new Vector2d(0, 2), MovementSpeed = 1 };
+            player.Reset();
+            player.InitializePath(new Vector2(0, 2));
+            player.AddWaypoint(new Vector2(1, 2));
+            player.SetFirstTargetLocation();
+
+            Assert.True(player.MoveTowardsNextWaypoint(0.5));
+            Assert.Equal(0.5, player.Location.X);
+        }
+
+        [Fact]
         public void SolveThenMoveToFinishPlaysTheRouteToTheFinish()
         {
             TestGame.Play(5);
