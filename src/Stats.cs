@@ -82,10 +82,10 @@ namespace Core
                 {
                     // Fallback for a version line written without the 'v' prefix. TryParse uses
                     // the current culture, and the next line parses again with the invariant
-                    // culture.
+                    // culture, a ',' read as '.' as above.
                     string ls = arr.FirstOrDefault(s => double.TryParse(s, out version));
                     if (!string.IsNullOrEmpty(ls))
-                        version = double.Parse(ls, CultureInfo.InvariantCulture);
+                        version = double.Parse(ls.Replace(',', '.'), CultureInfo.InvariantCulture);
 
                     if (string.IsNullOrEmpty(ls))
                     {

@@ -2,6 +2,7 @@ using BinaryCoder;
 using System;
 using System.Collections;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -47,6 +48,33 @@ namespace Core.Tests
                 stats.RegisterLogger(message => { });
                 stats.LoadAllData();
                 return stats;
+            }
+        }
+
+        [Fact]
+        public void AVersionLineWithoutItsPrefixIsReadInACommaDecimalCulture()
+        {
+            var path = TestGame.SavePath + "-version";
+            const string data = "0,2\ns9;1500;0;0;32;36;\n";
+            var tree = new Tree();
+            tree.CreateTree(data, false);
+            BinaryFileHandle.SaveAsBinary(tree.Encode(data), tree.Root, path);
+            var culture = CultureInfo.CurrentCulture;
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            CultureInfo.CurrentCulture = comma;
+            try
+            {
+                var stats = (Stats)Activator.CreateInstance(typeof(Stats), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { path, null }, null);
+                stats.RegisterLogger(message => { });
+                stats.LoadAllData();
+                Assert.Equal(9, stats.GetScores().Single().LevelId);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                File.Delete(path);
             }
         }
 
