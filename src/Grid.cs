@@ -104,8 +104,9 @@ namespace Core
             generator.RegisterLogger(Log);
             tiles = generator.GenerateGrid(size, type, seed, spawnObjects);
             Seed = generator.Seed;
-            // If a tile type is missing from the new grid, the field keeps its tile from the
-            // previous grid.
+            // The fields are cleared first, so a tile type missing from the new grid leaves its
+            // field null rather than on a tile of the previous grid.
+            start = finish = chest = null;
             foreach(var tile in tiles)
             {
                 if (tile.Type == TileType.Start)
@@ -131,6 +132,7 @@ namespace Core
             Seed = random.Next(int.MaxValue);
             // The previous tiles are passed in, so the new grid can be built from the old layout.
             tiles = generator.GenerateGrid(new Vector2(size.X, size.Y), Type, Seed, tiles);
+            start = finish = chest = null;
             foreach(var tile in tiles)
             {
                 if (tile.Type == TileType.Start)
@@ -143,26 +145,28 @@ namespace Core
         }
 
         /// <summary>
-        /// This needs a start tile to already exist, since GetStart() is dereferenced. The cached
-        /// start field is not updated, so GetStart() keeps returning the old tile, which is now
-        /// Floor.
+        /// This needs a start tile to already exist, since GetStart() is dereferenced. The old tile
+        /// becomes Floor and the start field moves to the new one.
         /// </summary>
         public void SetStart(Vector2 location)
         {
             GetStart().Type = TileType.Floor;
-            GetTile(location).Type = TileType.Start;
+            start = GetTile(location);
+            start.Type = TileType.Start;
         }
 
         public void SetFinish(Vector2 location)
         {
             GetFinish().Type = TileType.Floor;
-            GetTile(location).Type = TileType.Finish;
+            finish = GetTile(location);
+            finish.Type = TileType.Finish;
         }
 
         public void SetChest(Vector2 location)
         {
             GetChest().Type = TileType.Floor;
-            GetTile(location).Type = TileType.Chest;
+            chest = GetTile(location);
+            chest.Type = TileType.Chest;
         }
 
         public Tile GetTile(int x, int y)
@@ -432,9 +436,11 @@ namespace Core
             }
             finish.Directions |= 2;
 
-            // The chest is optional. Any earlier chest tile keeps its Chest type here.
+            // The chest is optional. Any earlier chest tile becomes Floor, as start and finish do.
             if (objectLocations.Count > 2 && objectLocations[2] != null)
             {
+                if (chest != null)
+                    chest.Type = TileType.Floor;
                 chest = GetTile(objectLocations[2]);
                 chest.Type = TileType.Chest;
             }

@@ -54,6 +54,25 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void AGridKeepsOneOfEachObjectWhereItWasLastSetAndNoneFromAnEarlierMaze()
+        {
+            var grid = new Grid();
+            grid.Generate(new Vector2(10, 8), MazeType.Prim, 42);
+            foreach (var y in new[] { 1, 3 })
+            {
+                grid.SetStart(new Vector2(0, y));
+                grid.SetFinish(new Vector2(9, y));
+                grid.SetChest(new Vector2(5, y));
+            }
+            Assert.Equal(new[] { "0:3" }, grid.GetTiles().Where(t => t.Type == TileType.Start).Select(t => t.Location.ToString()));
+            Assert.Equal(new[] { "9:3" }, grid.GetTiles().Where(t => t.Type == TileType.Finish).Select(t => t.Location.ToString()));
+            Assert.Equal(new[] { "5:3" }, grid.GetTiles().Where(t => t.Type == TileType.Chest).Select(t => t.Location.ToString()));
+
+            grid.Generate(new Vector2(10, 8), MazeType.Prim, 42, false);
+            Assert.Null(grid.GetChest());
+        }
+
+        [Fact]
         public void GameGenerateGivesTheSameMazeForTheSameSeedToPlayWithoutTreasures()
         {
             var game = TestGame.Game;
