@@ -118,20 +118,18 @@ namespace Core
         /// </summary>
         private void CalcScore()
         {
-            // Ratio of shortest to found path as a percentage, e.g. 40/50*100 = 80. A
-            // foundPathLength of zero gives infinity or NaN.
+            // Ratio of shortest to found path as a percentage, e.g. 40/50*100 = 80, and the total
+            // of a completed score; one not completed totals 0. A foundPathLength of zero gives
+            // infinity or NaN.
             float score = ((float) shortestPathLength)/foundPathLength*100;
-            totalScore = (int) (score + 0.5);
-
-            totalScore = int.MaxValue;
+            totalScore = Completed ? (int) (score + 0.5) : 0;
 
             if (Completed)
             {
-                totalScore = 0;
+                stars = 0;
                 if (FoundChest)
                     stars++;
-                // At or below 115 percent earns a star. Stars are added on every call and never
-                // reset, so repeated reads of Total keep adding.
+                // At or below 115 percent earns a star. Stars are counted anew on every call.
                 if (score <= 115)
                     stars++;
             }

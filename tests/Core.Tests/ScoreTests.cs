@@ -91,6 +91,8 @@ namespace Core.Tests
             Assert.True(score.FoundChest);
             Assert.Equal(new[] { true, false }, score.GetCoins.Select(c => c.Collected));
             Assert.Equal(data, score.GetDataAsString());
+            Assert.Equal(90, score.Total);
+            Assert.Equal(0, new ScoreOld(data.Remove(data.Length - 1) + "0").Total);
         }
     }
 }
