@@ -389,9 +389,12 @@ namespace Core {
         }
 
         /// <summary>
-        /// Speeds the player up tenfold so the remaining path to the finish plays out quickly.
+        /// Speeds the player up tenfold so the remaining path to the finish plays out quickly. Only
+        /// the first mark of a run counts, so the speed-up and the score are not taken twice.
         /// </summary>
         private void MarkedFinish() {
+            if (markedFinish)
+                return;
             markedFinish = true;
             player.MovementSpeed *= 10;
             if (score != null) {

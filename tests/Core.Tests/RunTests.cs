@@ -102,6 +102,8 @@ namespace Core.Tests
                 }
                 Assert.Equal(speed, game.GetPlayerMovementSpeed());
                 game.Solve();
+                // leaving the finish Right once more marks it again
+                TestGame.Draw("R");
                 TestGame.Walk();
                 Assert.False(game.Running);
                 Assert.False(game.Failed);
