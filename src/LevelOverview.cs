@@ -59,7 +59,7 @@ namespace Core
         public void LoadData(string path)
         {
             Log("loading levelOverview from file");
-            using (var stream = new FileStream(path, FileMode.Open))
+            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read))
             using (var reader = new StreamReader(stream))
             {
                 string line;
