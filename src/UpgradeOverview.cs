@@ -90,9 +90,10 @@ namespace Core
             if (unlocked)
             {
                 var id = int.Parse(split[0]);
-                // An unknown id leaves upgrade null, so the Unlock call below throws.
+                // An unknown id leaves upgrade null, which is returned with nothing unlocked.
                 var upgrade = upgrades.FirstOrDefault(u => u.Id == id);
-                upgrade.Unlock();
+                if (upgrade != null)
+                    upgrade.Unlock();
                 return upgrade;
             }
             return null;
