@@ -39,12 +39,12 @@ namespace Core.Tests
             return false;
         }
 
-        /// <summary>A Stats of its own, not the one that saved, loads the save file.</summary>
-        internal static Stats LoadSaveFile()
+        /// <summary>A Stats of its own, not the one that saved, loads the save file (or the one at path).</summary>
+        internal static Stats LoadSaveFile(string path = null)
         {
             lock (saveLock)
             {
-                var stats = (Stats)Activator.CreateInstance(typeof(Stats), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { TestGame.SavePath, null }, null);
+                var stats = (Stats)Activator.CreateInstance(typeof(Stats), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { path ?? TestGame.SavePath, null }, null);
                 stats.RegisterLogger(message => { });
                 stats.LoadAllData();
                 return stats;
@@ -66,10 +66,7 @@ namespace Core.Tests
             CultureInfo.CurrentCulture = comma;
             try
             {
-                var stats = (Stats)Activator.CreateInstance(typeof(Stats), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { path, null }, null);
-                stats.RegisterLogger(message => { });
-                stats.LoadAllData();
-                Assert.Equal(9, stats.GetScores().Single().LevelId);
+                Assert.Equal(9, LoadSaveFile(path).GetScores().Single().LevelId);
             }
             finally
             {
